@@ -15,6 +15,9 @@ public class Game {
 	public Text readyText;
 	public Dictionary<string, GameObject> items = new Dictionary<string, GameObject>();
 	private GameObject current;
+	private static Dictionary<string, KeyCode> keys = new Dictionary<string, KeyCode> {
+		{ "left", KeyCode.LeftArrow }, { "right", KeyCode.RightArrow }, { "jump", KeyCode.Space }, { "laser", KeyCode.A }
+	};
 	private static Dictionary<string, Vector2> swipes = new Dictionary<string, Vector2> {
 		{ "left", new Vector2(-50f, 0f) }, { "right", new Vector2(50f, 0f) }, { "up", new Vector2(0f, 50f) }
 	};
@@ -148,7 +151,7 @@ public class Game {
 		obstacle.player = player;
 		obstacle.type = type;
 		item.SetActive(false);
-		items[name] = item;
+		items[name.ToLower()] = item;
 	}
 
 	/// <summary>
@@ -163,7 +166,7 @@ public class Game {
 		current.transform.position = new Vector3(player.transform.position.x, 0f, 5f);
 		current.SetActive(true);
 		Engine.Step();
-		if(name != "Robot") {
+		if(name != "robot") {
 			current.transform.position = player.transform.position;
 		}
 	}
@@ -176,17 +179,8 @@ public class Game {
 				player.StartRunning();
 				Engine.Run(1f);
 				break;
-			case "left":
-				Input.keysDown.Add(KeyCode.LeftArrow);
-				break;
-			case "right":
-				Input.keysDown.Add(KeyCode.RightArrow);
-				break;
-			case "jump":
-				Input.keysDown.Add(KeyCode.Space);
-				break;
-			case "laser":
-				Input.keysDown.Add(KeyCode.A);
+			case string key when keys.ContainsKey(key):
+				Input.keysDown.Add(keys[key]);
 				break;
 			case "swipe" when w.Length > 1 && swipes.ContainsKey(w[1]):
 				Input.touches.Add(new Touch { phase = TouchPhase.Began });
@@ -195,14 +189,8 @@ public class Game {
 				Engine.Step();
 				Input.touches.Add(new Touch { phase = TouchPhase.Ended });
 				break;
-			case "meat":
-			case "egg":
-			case "mine":
-			case "wall":
-				Place(w[0]);
-				break;
-			case "robot":
-				Place("Robot");
+			case string item when items.ContainsKey(item):
+				Place(item);
 				break;
 			case "wait" when w.Length > 1 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds):
 				Engine.Run(seconds);

@@ -88,10 +88,10 @@ public class GameTests : IDisposable {
 	[Fact]
 	public void TheLaserHitsTheNearerRobotOnlyAfterTutorialStep3AndRecharges() {
 		Start(false, "play", "robot", "laser");
-		GameObject near = game.items["Robot"];
+		GameObject near = game.items["robot"];
 		Assert.False(near.GetComponent<RunObstacle>().destroyed);
 		Start(true, "play", "right", "robot");
-		near = game.items["Robot"];
+		near = game.items["robot"];
 		GameObject far = UnityEngine.Object.Instantiate(near, near.transform.position + new Vector3(0f, 0f, 3f), Quaternion.identity);
 		Input.keysDown.Add(KeyCode.A);
 		Engine.Step();
