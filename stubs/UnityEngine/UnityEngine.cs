@@ -41,7 +41,7 @@ namespace UnityEngine {
 				}
 			}
 			foreach(Component c in Live()) {
-				if(c.awoken && !c.started && (!(c is Behaviour b) || b.enabled)) {
+				if(c.awoken && !c.started && On(c)) {
 					c.started = true;
 					Send(c, "Start");
 				}
@@ -73,9 +73,13 @@ namespace UnityEngine {
 			return objects.Where(o => o.activeSelf).SelectMany(o => o.components).ToArray();
 		}
 
+		static bool On(Component c) {
+			return !(c is Behaviour b) || b.enabled;
+		}
+
 		static void Each(string message) {
 			foreach(Component c in Live()) {
-				if(c.started && (!(c is Behaviour b) || b.enabled)) {
+				if(c.started && On(c)) {
 					Send(c, message);
 				}
 			}
