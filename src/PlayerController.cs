@@ -257,6 +257,7 @@ public class PlayerController : MonoBehaviour {
 			die.Play();
 		}
 		music.Stop();
+		StopAllCoroutines();
 	}
 
 	public void StartRunning() {
@@ -266,11 +267,11 @@ public class PlayerController : MonoBehaviour {
 		score = 0;
 		hunger = 100f;
 		laserProgress = 0f;
+		persData.totalGames++;
 		if(persData.tutorialStep < 5) {
 			// The laser stays fully charged during the tutorial so its shooting step can be done
 			// at once.
 			laserProgress = 100f;
-			persData.totalGames++;
 		}
 		try {
 			analyt.LogEvent("game", "start", string.Empty, 0L);
@@ -340,7 +341,7 @@ public class PlayerController : MonoBehaviour {
 	}
 
 	public void ShootLaser() {
-		if(dead || !started) {
+		if(dead || !started || laserProgress < 1f) {
 			return;
 		}
 		// Firing is blocked before tutorial step 3. At step 3 the first shot advances the

@@ -37,6 +37,7 @@ public class GameTests : IDisposable {
 
 	[Fact]
 	public void PlayMovesTheCameraThenShakesPlaysMusicAndTheSkyTurns() {
+		PlayerPrefs.SetInt("hungerModifier", 150);
 		Start(false);
 		Material sky = player.stageSkies[0];
 		Assert.True(sky.GetFloat("_Rotation") > 0f);
@@ -90,7 +91,7 @@ public class GameTests : IDisposable {
 		Start(false, "play", "robot", "laser");
 		GameObject near = game.items["robot"];
 		Assert.False(near.GetComponent<RunObstacle>().destroyed);
-		Start(true, "play", "right", "robot");
+		Start(true, "play", "wait 11", "right", "robot");
 		near = game.items["robot"];
 		GameObject far = UnityEngine.Object.Instantiate(near, near.transform.position + new Vector3(0f, 0f, 3f), Quaternion.identity);
 		Input.keysDown.Add(KeyCode.A);
@@ -98,6 +99,8 @@ public class GameTests : IDisposable {
 		Assert.True(player.laserElements[0].activeSelf);
 		Assert.Equal(0f, player.laserProgress);
 		Engine.Run(0.3f);
+		Input.keysDown.Add(KeyCode.A);
+		Engine.Step();
 		Assert.False(player.laserElements[0].activeSelf);
 		Assert.True(near.GetComponent<RunObstacle>().destroyed);
 		Assert.False(far.GetComponent<RunObstacle>().destroyed);
@@ -137,6 +140,7 @@ public class GameTests : IDisposable {
 		Start(true, "play", "egg", "wall");
 		Assert.True(player.IsDead());
 		Assert.Equal("You ran into an obstacle", game.ui.deathReasonText.text);
+		Engine.Run(player.music.clip.length);
 		Assert.False(player.music.isPlaying);
 		Assert.Contains("Reported achievement score-10000", log.ToString());
 		Assert.Contains("Reported score 10000 to best-scores", log.ToString());

@@ -89,9 +89,10 @@ namespace UnityEngine {
 			timers.Add(new KeyValuePair<float, Action>(Time.time + seconds, action));
 		}
 
-		internal static void Resume(IEnumerator routine) {
-			if(routine.MoveNext()) {
-				After(routine.Current is WaitForSeconds w ? w.seconds : 0f, () => Resume(routine));
+		// A routine goes on until its owner's StopAllCoroutines.
+		internal static void Resume(MonoBehaviour owner, int stops, IEnumerator routine) {
+			if(owner.stops == stops && routine.MoveNext()) {
+				After(routine.Current is WaitForSeconds w ? w.seconds : 0f, () => Resume(owner, stops, routine));
 			}
 		}
 
@@ -191,7 +192,9 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Behaviour {
 		public void Invoke(string method, float time) { Engine.After(time, () => Engine.Send(this, method)); }
-		public void StartCoroutine(IEnumerator routine) { Engine.Resume(routine); }
+		internal int stops;
+		public void StartCoroutine(IEnumerator routine) { Engine.Resume(this, stops, routine); }
+		public void StopAllCoroutines() { stops++; }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
