@@ -377,7 +377,7 @@ public class PlayerController : MonoBehaviour {
 			laserRenderers[1].SetPosition(1, gameObject.transform.TransformPoint(robot.transform.position));
 			RunObstacle obs = robot.GetComponent<RunObstacle>();
 			obs.destroyed = true;
-			GameObject e = (GameObject)Instantiate(explosion, robot.transform.position, robot.transform.rotation);
+			GameObject e = Instantiate(explosion, robot.transform.position, robot.transform.rotation);
 
 			// The explosion prefab carries its own audio, which is muted when sound effects are
 			// off.

@@ -49,7 +49,7 @@ public class RunObstacle : MonoBehaviour {
 					player.Die(PlayerController.DieReason.MINE);
 
 					// explode it
-					GameObject e = (GameObject)Instantiate(player.explosion, transform.position, transform.rotation);
+					GameObject e = Instantiate(player.explosion, transform.position, transform.rotation);
 					if(!player.persData.sfx) {
 						AudioSource exSource = e.GetComponent<AudioSource>();
 						if(exSource != null) {

@@ -18,7 +18,7 @@ public class StarController : MonoBehaviour {
 	private void Awake() {
 		// spawn some lines
 		for(int i = 0; i < count; i++) {
-			GameObject line = (GameObject)Instantiate(starLine, new Vector3(minBounds.x + UnityEngine.Random.value * (maxBounds.x - minBounds.x),
+			GameObject line = Instantiate(starLine, new Vector3(minBounds.x + UnityEngine.Random.value * (maxBounds.x - minBounds.x),
 			 minBounds.y + UnityEngine.Random.value * (maxBounds.y - minBounds.y),
 			 minBounds.z + UnityEngine.Random.value * (maxBounds.z - minBounds.z)), Quaternion.identity);
 			// Pushes each line out of the band -3 < x < 3. The bounds must reach beyond it, or
