@@ -557,25 +557,16 @@ public class PlayerController : MonoBehaviour {
 	public void LoadData() {
 		foreach(System.Reflection.PropertyInfo pi in persData.GetType().GetProperties()) {
 			if (pi.PropertyType == typeof(bool)) {
-				object value = PlayerPrefs.GetInt(pi.Name);
-				if(value != null) {
-					pi.SetValue(persData, ((int)value == 0), null);
-				}
-				else {
-					pi.SetValue(persData, true, null);
-				}
+				pi.SetValue(persData, PlayerPrefs.GetInt(pi.Name) == 0, null);
 			}
 			else if (pi.PropertyType == typeof(Int32)) {
-				object value = PlayerPrefs.GetInt(pi.Name);
-				if(value != null) {
-					pi.SetValue(persData, (int)value, null);
-				}
+				pi.SetValue(persData, PlayerPrefs.GetInt(pi.Name), null);
 			}
 			else if (pi.PropertyType == typeof(long)) {
-				object value = PlayerPrefs.GetString(pi.Name);
+				string value = PlayerPrefs.GetString(pi.Name);
 				// An empty string, which is what a missing key returns, keeps the current value.
-				if(value != null && ((string)value).Length > 0) {
-					pi.SetValue(persData, long.Parse((string)value), null);
+				if(value != null && value.Length > 0) {
+					pi.SetValue(persData, long.Parse(value), null);
 				}
 			}
 			else {
