@@ -65,7 +65,7 @@ public class PlayerController : MonoBehaviour {
 		new StageData(100000000L,1.6f,  1.15f, 2.70f )
 	};
 
-	public UnityEngine.Animator dinoAnimator;
+	public Animator dinoAnimator;
 
 	private Animator anim;
 	private bool moving;
@@ -308,17 +308,17 @@ public class PlayerController : MonoBehaviour {
 	}
 
 	public void TakeEgg(Vector3 pos) {
-		GameObject egg = UnityEngine.Object.Instantiate(eggTaken);
+		GameObject eggEffect = Instantiate(eggTaken);
 		// The effect is placed under the in-game canvas and removed after one second, when the egg
 		// counter refreshes.
-		egg.transform.SetParent(uiControl.inGameCanvas.gameObject.transform, false);
-		UnityEngine.Object.Destroy(egg, 1f);
+		eggEffect.transform.SetParent(uiControl.inGameCanvas.gameObject.transform, false);
+		Destroy(eggEffect, 1f);
 		uiControl.Invoke("UpdateEggCount", 1f);
 		GainScore(10000);
 		persData.eggs++;
 		persData.totalEggs++;
 		if(persData.sfx) {
-			this.egg.Play();
+			egg.Play();
 		}
 		SaveData();
 		playServices.achiCheck(score);
@@ -359,9 +359,8 @@ public class PlayerController : MonoBehaviour {
 		if(persData.tutorialStep >= 5) {
 			persData.totalShots++;
 		}
-		RaycastHit[] hits;
 		Vector3 rayEnd = new Vector3(laserRenderers[0].bounds.center.x, laserRenderers[0].bounds.center.y, laserRenderers[0].bounds.center.z + 100f);
-		hits = Physics.RaycastAll(laserRenderers[0].bounds.center - laserRenderers[0].bounds.extents, rayEnd);
+		RaycastHit[] hits = Physics.RaycastAll(laserRenderers[0].bounds.center - laserRenderers[0].bounds.extents, rayEnd);
 		GameObject robot = null;
 		// Only objects whose name starts with "Robot" count. The one nearest the player is hit.
 		foreach(RaycastHit hit in hits) {
@@ -398,7 +397,7 @@ public class PlayerController : MonoBehaviour {
 			lase.SetActive(true);
 		}
 		if(persData.sfx) {
-			this.laser.Play();
+			laser.Play();
 		}
 		// Firing always empties the charge. The beam shows for 0.25 seconds, after which StopLaser
 		// restores the default beam ends.
