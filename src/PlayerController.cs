@@ -162,8 +162,7 @@ public class PlayerController : MonoBehaviour {
 		}
 
 		if(laserProgress < 1f) {
-			// laserModifier / 10 is integer division. A modifier of 25 gives 11 - 2 = 9 seconds to
-			// recharge fully.
+			// A modifier of 25 gives 11 - 2.5 = 8.5 seconds to recharge fully.
 			laserProgress += Time.deltaTime / (11f - persData.laserModifier / 10f);
 		}
 		InputCheck();
